@@ -169,6 +169,37 @@ namespace DorvoRia.InventorLink
         }
 
         /// <summary>
+        /// Reuses the definition kept under the internal name, else adds a button definition with
+        /// its icons and hooks OnExecute to the action.
+        /// </summary>
+        private ButtonDefinition GetDef(string displayName, string internalName, string description, string tooltip, Action action)
+        {
+            ButtonDefinition def;
+            if (mDefs.TryGetValue(internalName, out def)) return def;
+            object small = null, large = null;
+            try
+            {
+                ToolIcon icon = IconEnum(IconName(internalName));
+                small = PictureConverter.ToPicture(ToolIcons.Render(icon, 16));
+                large = PictureConverter.ToPicture(ToolIcons.Render(icon, 32));
+            }
+            // Mono has no OLE pictures: the button is then added without icons.
+            catch { small = large = null; }
+            def = mApp.CommandManager.ControlDefinitions.AddButtonDefinition(displayName, internalName,
+                CommandTypesEnum.kQueryOnlyCmdType, mClientId, description, tooltip, small, large);
+            def.OnExecute += new CommandInvoker { action = action }.Execute;
+            mDefs[internalName] = def;
+            return def;
+        }
+
+        /// <summary>Turns an image into the picture object Inventor takes for button icons.</summary>
+        private sealed class PictureConverter : System.Windows.Forms.AxHost
+        {
+            private PictureConverter() : base("") { }
+            public static object ToPicture(System.Drawing.Image image) { return GetIPictureDispFromPicture(image); }
+        }
+
+        /// <summary>
         /// Commands run through button definitions, not command ids, so this entry point does
         /// nothing.
         /// </summary>

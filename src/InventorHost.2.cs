@@ -1,4 +1,4 @@
-using Autodesk.Inventor;
+using Inventor;
 using DorvoRia.Core;
 using System;
 using System.Windows.Forms;

@@ -65,5 +65,22 @@ namespace DorvoRia.InventorLink
                 asm.InterferenceError = ex.Message;
             }
         }
+
+        /// <summary>Adds each occurrence's name, then those of its sub-occurrences, at every level.</summary>
+        private void CollectOccurrenceNames(dynamic occs, System.Collections.Generic.List<string> names)
+        {
+            int n = 0;
+            try { n = (int)occs.Count; } catch { }
+            for (int i = 1; i <= n; i++)
+            {
+                try
+                {
+                    dynamic occ = occs[i];
+                    try { names.Add(System.Convert.ToString(occ.Name)); } catch { }
+                    try { CollectOccurrenceNames(occ.SubOccurrences, names); } catch { }
+                }
+                catch { }
+            }
+        }
     }
 }
