@@ -31,6 +31,15 @@ public class JobTests
         return AppState.Host;
     }
 
+    /// <summary>The part check as PartCheck runs it, with the stand-in's pick in place of the user's.</summary>
+    private static CheckReport PartReport(string file)
+    {
+        ICadHost host = Start(file);
+        string face;
+        double d = host.PickCylinderDiameterMM(out face);
+        return Checks.PartRules(host.Capture(host.GetActiveDocument()), d, face);
+    }
+
     internal static CheckItem Row(CheckReport r, string name) { return r.Items.Single(i => i.Name == name); }
 
     [Fact]
@@ -52,10 +61,7 @@ public class JobTests
     [Fact]
     public void PartCheckReportsFitFromPickedCylinderAndWhatThePartLacks()
     {
-        ICadHost host = Start("part.json");
-        string face;
-        double d = host.PickCylinderDiameterMM(out face);
-        CheckReport r = Checks.PartRules(host.Capture(host.GetActiveDocument()), d, face);
+        CheckReport r = PartReport("part.json");
         Assert.Equal("Ø25 (轴承位): 轴 k5 / 孔 H7", Row(r, "公差配合").Detail);
         Assert.Equal("1/3", Row(r, "尺寸公差").Detail);
         Assert.Equal(Error, Row(r, "形位公差").Level);
@@ -95,12 +101,8 @@ public class JobTests
     [Fact]
     public void PartWithoutCylinderCancelsThePickAndSkipsTheFit()
     {
-        ICadHost host = Start("tank.json");
-        string face;
-        double d = host.PickCylinderDiameterMM(out face);
-        Assert.Equal(0, d);
-        CheckReport r = Checks.PartRules(host.Capture(host.GetActiveDocument()), d, face);
-        Assert.Equal(Info, Row(r, "公差配合").Level);
+        CheckReport r = PartReport("tank.json");
+        Assert.Equal("未指定配合直径, 跳过", Row(r, "公差配合").Detail);
         Assert.Equal(Warn, Row(r, "文档状态").Level);
         Assert.Equal(Error, Row(r, "GMP 材料").Level);
         Assert.Equal("未标注 Ra, 物料接触面应 ≤ Ra 0.8", Row(r, "GMP 粗糙度").Detail);
