@@ -19,7 +19,6 @@ namespace Inventor
         {
             var doc = JsonConvert.DeserializeObject<Document>(File.ReadAllText(fullDocumentName));
             doc.FullDocumentName = Path.GetFullPath(fullDocumentName).Replace('/', '\\');
-            if (doc.DisplayName == null) doc.DisplayName = Path.GetFileName(fullDocumentName);
             Add(doc);
             return doc;
         }
