@@ -19,24 +19,24 @@ namespace DorvoRia.InventorLink
 
             try
             {
-                dynamic ddDyn = d;
-                dynamic defDyn = ddDyn.ComponentDefinition;
-                dynamic afByDynamic = defDyn.ModelAnnotations;
+                dynamic doc = d;
+                dynamic def = doc.ComponentDefinition;
+                dynamic annotations = def.ModelAnnotations;
 
                 // ---- Counts (dynamic binding) ----
-                try { mi.DimCount = (int)afByDynamic.ModelDimensions.Count; }
+                try { mi.DimCount = (int)annotations.ModelDimensions.Count; }
                 catch { /* leave 0 if any sub-read fails */ }
 
-                try { mi.FcfCount = (int)afByDynamic.ModelFeatureControlFrames.Count; }
+                try { mi.FcfCount = (int)annotations.ModelFeatureControlFrames.Count; }
                 catch { }
 
-                try { mi.TexCount = (int)afByDynamic.ModelSurfaceTextureSymbols.Count; }
+                try { mi.TexCount = (int)annotations.ModelSurfaceTextureSymbols.Count; }
                 catch { }
 
-                try { mi.DatumCount = (int)afByDynamic.ModelDatumIdentifiers.Count; }
+                try { mi.DatumCount = (int)annotations.ModelDatumIdentifiers.Count; }
                 catch { }
 
-                try { mi.ThreadNoteCount = (int)afByDynamic.ModelHoleThreadNotes.Count; }
+                try { mi.ThreadNoteCount = (int)annotations.ModelHoleThreadNotes.Count; }
                 catch { }
 
                 // ---- Per-dim tolerance ----
@@ -51,13 +51,13 @@ namespace DorvoRia.InventorLink
                         {
                             try
                             {
-                                dynamic dim = afByDynamic.ModelDimensions[i];
+                                dynamic dim = annotations.ModelDimensions[i];
                                 dynamic tol = dim.Definition.Tolerance;
                                 // A dimension counts as toleranced when it has a tolerance whose
                                 // type is anything other than nominal.
-                                dynamic isNotTol = tol != null
-                                                   && tol.ToleranceType != ToleranceTypeEnum.kNominalTolerance;
-                                if (isNotTol) tolCount++;
+                                bool toleranced = tol != null
+                                                  && tol.ToleranceType != ToleranceTypeEnum.kNominalTolerance;
+                                if (toleranced) tolCount++;
                             }
                             catch { mi.TolReadable = false; }
                         }
@@ -72,7 +72,7 @@ namespace DorvoRia.InventorLink
                     try
                     {
                         // Only the first symbol is read back, at index 1.
-                        mi.FirstTexText = Convert.ToString(afByDynamic.ModelSurfaceTextureSymbols[1].Text);
+                        mi.FirstTexText = Convert.ToString(annotations.ModelSurfaceTextureSymbols[1].Text);
                     }
                     catch { }
                 }
@@ -84,9 +84,9 @@ namespace DorvoRia.InventorLink
             {
                 // Each section binds the document again inside its own try, so a failure in the
                 // annotation read still lets the thread and fillet reads run.
-                dynamic ddDyn = d;
-                dynamic defDyn = ddDyn.ComponentDefinition;
-                dynamic feats = defDyn.Features;
+                dynamic doc = d;
+                dynamic def = doc.ComponentDefinition;
+                dynamic feats = def.Features;
 
                 dynamic threadsCollection = feats.ThreadFeatures;
                 // Count is set before the designation read, so a failed designation still leaves
@@ -107,9 +107,9 @@ namespace DorvoRia.InventorLink
             // ---- Smallest fillet radius (Inventor reports cm; stored in mm) ----
             try
             {
-                dynamic ddDyn = d;
-                dynamic defDyn = ddDyn.ComponentDefinition;
-                dynamic feats = defDyn.Features;
+                dynamic doc = d;
+                dynamic def = doc.ComponentDefinition;
+                dynamic feats = def.Features;
 
                 dynamic filletsCollection = feats.FilletFeatures;
                 int total = (int)filletsCollection.Count;
