@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using Inventor;
-using InvForm = System.Windows.Forms;
 using DorvoRia.Core;
 
 namespace DorvoRia.InventorLink
@@ -28,17 +27,15 @@ namespace DorvoRia.InventorLink
 
             try
             {
-                dynamic dynDef = d;
-                dynamic defObj = dynDef.ComponentDefinition;
-                ObjectCollection cv = mApp.TransientObjects.CreateObjectCollection(Type.Missing);
-                dynamic defOccs = defObj.Occurrences;
-                dynamic defOccsCast = defOccs;
-                int n = (int)defOccsCast.Count;
+                dynamic def = d.ComponentDefinition;
+                ObjectCollection occurrences = mApp.TransientObjects.CreateObjectCollection(Type.Missing);
+                dynamic defOccs = def.Occurrences;
+                int n = (int)defOccs.Count;
                 // Occurrences is indexed from 1, so the loop runs 1..n inclusive.
                 for (int i = 1; i <= n; i++)
-                    cv.Add(defOccsCast[i]);
-                object asmObj = defObj.AnalyzeInterference(cv, null);
-                int cnt = (int)((dynamic)asmObj).Count;
+                    occurrences.Add(defOccs[i]);
+                dynamic results = def.AnalyzeInterference(occurrences, null);
+                int cnt = (int)results.Count;
                 // InterferenceState is set to 1 only when pairs exist and to 2 on failure;
                 // otherwise it keeps its prior value.
                 if (cnt > 0) asm.InterferenceState = 1;
@@ -50,7 +47,7 @@ namespace DorvoRia.InventorLink
                     // leaves that field unset but keeps the pair.
                     try
                     {
-                        dynamic item = ((dynamic)asmObj)[i];
+                        dynamic item = results[i];
                         try { p.Name1 = System.Convert.ToString(item.OccurrenceOne.Name); } catch { }
                         try { p.Name2 = System.Convert.ToString(item.OccurrenceTwo.Name); } catch { }
                         try { p.VolumeCM3 = (double)item.Volume; } catch { }
