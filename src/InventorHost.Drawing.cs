@@ -21,17 +21,17 @@ namespace DorvoRia.InventorLink
                     var info = new SheetInfo();
                     try
                     {
-                        dynamic shObj = d.Sheets[i];
-                        info.Name = Convert.ToString(shObj.Name);
+                        dynamic sheet = d.Sheets[i];
+                        info.Name = Convert.ToString(sheet.Name);
                         // Each property sits in its own try, so a failed read leaves that field at
                         // its default and the rest of the sheet is still read.
-                        try { info.SheetWidth = (double)shObj.Width; } catch { }
-                        try { info.SheetHeight = (double)shObj.Height; } catch { }
+                        try { info.SheetWidth = (double)sheet.Width; } catch { }
+                        try { info.SheetHeight = (double)sheet.Height; } catch { }
 
                         // Border
                         try
                         {
-                            dynamic border = shObj.Border;
+                            dynamic border = sheet.Border;
                             if (border != null)
                             {
                                 // The border counts as present whenever the object is non-null,
@@ -58,7 +58,7 @@ namespace DorvoRia.InventorLink
                         // TitleBlock
                         try
                         {
-                            dynamic tb = shObj.TitleBlock;
+                            dynamic tb = sheet.TitleBlock;
                             if (tb != null)
                             {
                                 info.HasTitleBlock = true;
@@ -70,7 +70,7 @@ namespace DorvoRia.InventorLink
                         // Drawing views: update status + dimensions
                         try
                         {
-                            dynamic views = shObj.DrawingViews;
+                            dynamic views = sheet.DrawingViews;
                             info.ViewCount = (int)views.Count;
                             for (int v = 1; v <= info.ViewCount; v++)
                             {
@@ -107,7 +107,7 @@ namespace DorvoRia.InventorLink
                         // Dims / tolerances / unresolved values on the sheet.
                         try
                         {
-                            dynamic dims = shObj.DrawingDimensions;
+                            dynamic dims = sheet.DrawingDimensions;
                             info.DimCount = (int)dims.Count;
                             for (int v = 1; v <= info.DimCount; v++)
                             {
@@ -135,13 +135,13 @@ namespace DorvoRia.InventorLink
                         catch { }
 
                         // FCFs / textures / centerlines / balloons counts, note texts per sheet
-                        try { info.FcfCount = (int)shObj.FeatureControlFrames.Count; } catch { }
-                        try { info.TexCount = (int)shObj.SurfaceTextureSymbols.Count; } catch { }
-                        try { info.CenterlineCount = (int)shObj.Centerlines.Count; } catch { }
-                        try { info.BalloonCount = (int)shObj.Balloons.Count; } catch { }
+                        try { info.FcfCount = (int)sheet.FeatureControlFrames.Count; } catch { }
+                        try { info.TexCount = (int)sheet.SurfaceTextureSymbols.Count; } catch { }
+                        try { info.CenterlineCount = (int)sheet.Centerlines.Count; } catch { }
+                        try { info.BalloonCount = (int)sheet.Balloons.Count; } catch { }
                         try
                         {
-                            dynamic notes = shObj.DrawingNotes;
+                            dynamic notes = sheet.DrawingNotes;
                             int nc = (int)notes.Count;
                             for (int n = 1; n <= nc; n++)
                             {
@@ -163,17 +163,17 @@ namespace DorvoRia.InventorLink
                             {
                                 try
                                 {
-                                    dynamic fcfObj = shObj.FeatureControlFrames[i2];
+                                    dynamic fcf = sheet.FeatureControlFrames[i2];
                                     // GetBounds writes into the two points passed in, so both
                                     // start as placeholders at the origin and hold the box corners
                                     // once the call returns.
                                     var min = mApp.TransientGeometry.CreatePoint2d(0, 0);
                                     var max = mApp.TransientGeometry.CreatePoint2d(0, 0);
-                                    fcfObj.GetBounds(min, max);
+                                    fcf.GetBounds(min, max);
                                     info.FcfRects.Add(new RectD
                                     {
-                                        L = (double)min.X, T = (double)min.Y,
-                                        R = (double)max.X, B = (double)max.Y,
+                                        L = min.X, T = min.Y,
+                                        R = max.X, B = max.Y,
                                     });
                                 }
                                 catch { }
@@ -183,14 +183,14 @@ namespace DorvoRia.InventorLink
                             {
                                 try
                                 {
-                                    dynamic texObj = shObj.SurfaceTextureSymbols[i2];
+                                    dynamic tex = sheet.SurfaceTextureSymbols[i2];
                                     var min = mApp.TransientGeometry.CreatePoint2d(0, 0);
                                     var max = mApp.TransientGeometry.CreatePoint2d(0, 0);
-                                    texObj.GetBounds(min, max);
+                                    tex.GetBounds(min, max);
                                     info.TexRects.Add(new RectD
                                     {
-                                        L = (double)min.X, T = (double)min.Y,
-                                        R = (double)max.X, B = (double)max.Y,
+                                        L = min.X, T = min.Y,
+                                        R = max.X, B = max.Y,
                                     });
                                 }
                                 catch { }
