@@ -71,13 +71,13 @@ namespace DorvoRia.InventorLink
 
         private System.Collections.Generic.Dictionary<string, string> ReadProps(object doc)
         {
-            var d = new System.Collections.Generic.Dictionary<string, string>();
+            var props = new System.Collections.Generic.Dictionary<string, string>();
             // Property names repeat across property sets; the first set to supply a name keeps it,
             // later duplicates are skipped, and a null value is stored as an empty string.
             try { dynamic pss = (doc as dynamic).PropertySets; foreach (var ps in (System.Collections.IEnumerable)pss)
                 { Inventor.PropertySet p = (Inventor.PropertySet)ps; foreach (Inventor.Property prop in p)
-                    { try { string n = Convert.ToString(prop.Name); string v = Convert.ToString(prop.Value); if (!string.IsNullOrEmpty(n) && !d.ContainsKey(n)) d[n] = v ?? ""; } catch { } } } } catch { }
-            return d;
+                    { try { string n = Convert.ToString(prop.Name); string v = Convert.ToString(prop.Value); if (!string.IsNullOrEmpty(n) && !props.ContainsKey(n)) props[n] = v ?? ""; } catch { } } } } catch { }
+            return props;
         }
     }
 }
